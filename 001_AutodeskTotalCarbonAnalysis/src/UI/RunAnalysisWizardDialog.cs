@@ -1,0 +1,123 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media.Imaging;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using UserInterfaceUtility.Framework.Processes;
+
+namespace Autodesk.TotalCarbonAnalysis.UI
+{
+    /// <summary>
+    /// Interaction logic for RunAnalysisWizardDialog.xaml
+    /// </summary>
+    public partial class RunAnalysisWizardDialog
+    {
+        /// <summary>
+        /// Running shows the step's row but leaves its icon unchanged.
+        /// </summary>
+        public enum OperationStatus
+        {
+            Success,
+            Running,
+            Fail
+        }
+
+        public enum OperationStep
+        {
+            GenerateEAM,
+            GenerateGBXML,
+            UploadModel
+        }
+
+        private string _lastErrorLink;
+        
+
+        public RunAnalysisWizardDialog()
+        {
+            InitializeComponent();
+
+            gridGenerateEAM.Visibility = Visibility.Collapsed;
+            gridGenerateGBXML.Visibility = Visibility.Collapsed;
+            gridUpload.Visibility = Visibility.Collapsed;
+            gridError.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Each call reveals that step's row, and rows stay visible once shown. A Fail shows the
+        /// error area and keeps the link for Details; a later failure overwrites both.
+        /// </summary>
+        public void UpdateStep(OperationStep step, OperationStatus status, string error = "generic error", string detailedErrorLink = "generic error link")
+        {
+            System.Windows.Controls.Grid targetGrid;
+            System.Windows.Controls.Image targetImage;
+            switch (step)
+            {
+                case OperationStep.GenerateEAM:
+                    targetGrid = gridGenerateEAM;
+                    targetImage = imageGenerateEAM;
+                    break;
+                case OperationStep.GenerateGBXML:
+                    targetGrid = gridGenerateGBXML;
+                    targetImage = imageGenerateGBXML;
+                    break;
+                case OperationStep.UploadModel:
+                    targetGrid = gridUpload;
+                    targetImage = imageUpload;
+                    break;
+                default:
+                    return;
+            }
+
+            targetGrid.Visibility = Visibility.Visible;
+
+            switch (status)
+            {
+                case OperationStatus.Success:
+                targetImage.Source = Imaging.CreateBitmapSourceFromHIcon(
+                Res.ImagesRes.icon_finish.GetHicon(),
+                Int32Rect.Empty,
+                BitmapSizeOptions.FromEmptyOptions());
+                    break;
+                case OperationStatus.Running:
+                    break;
+                case OperationStatus.Fail:
+                    targetImage.Source = Imaging.CreateBitmapSourceFromHIcon(
+                Res.ImagesRes.icon_cancel.GetHicon(),
+                Int32Rect.Empty,
+                BitmapSizeOptions.FromEmptyOptions());
+                    gridError.Visibility = Visibility.Visible;
+                    textError.Text = error;
+                    _lastErrorLink = detailedErrorLink;
+                    break;
+                default:
+                    return;
+            }
+        }
+
+        private void ErrorDetails_Click(object sender, RoutedEventArgs e)
+        {
+            // new Uri throws if the stored link is not an absolute URI, and that includes the
+            // default placeholder text.
+            ProcessUtils.ProcessStart(new Uri(_lastErrorLink).AbsoluteUri, null, true, true);
+        }
+
+        private void bnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            // The window closes first, then OnCancel is raised. Invoke with no subscriber throws a
+            // NullReferenceException.
+            Close();
+            OnCancel.Invoke(this, new EventArgs());
+        }
+
+        private void bnContinue_Click(object sender, RoutedEventArgs e)
+        {
+            // If nothing has subscribed to OnContinue, this throws a NullReferenceException.
+            OnContinue.Invoke(this, new EventArgs());
+        }
+
+        public event EventHandler OnCancel;
+        public event EventHandler OnContinue;
+    }
+}
