@@ -59,7 +59,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             var doc = _uiApp.ActiveUIDocument.Document;
             if (doc == null)
             {
-                return CommandResult.Canceled;
+                return CommandResult.Cancelled;
             }
 
             // Decides the whole path: cloud models go through reload and save-to-cloud steps, and
@@ -95,7 +95,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
                 var insightFirstExperienceDialog = new InsightFirstExperienceDialog(doc);
                 if (insightFirstExperienceDialog.ShowDialog() == false)
                 {
-                    return CommandResult.Canceled;
+                    return CommandResult.Cancelled;
                 }
             }
 
@@ -121,7 +121,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             bool? shouldCreateEnergyOrSystemModelOrCancel = CreateEamUserInput(energyModel != null);
             if (shouldCreateEnergyOrSystemModelOrCancel == null)
             {
-                return CommandResult.Canceled;
+                return CommandResult.Cancelled;
             }
 
             // Start the second transaction: Run EAM.
@@ -134,7 +134,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             // shown its own error dialog.
             if (shouldCreateEnergyOrSystemModelOrCancel.Value && CreateEam(doc, true) != CommandResult.Succeeded)
             {
-                return CommandResult.Canceled;
+                return CommandResult.Cancelled;
             }
 
             return CommandResult.Succeeded;
@@ -159,7 +159,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
 
                 if (!Utils.ReloadLatestIfNeeded(doc))
                 {
-                    return CommandResult.Canceled;
+                    return CommandResult.Cancelled;
                 }
             }
             else
@@ -181,7 +181,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             // neither button matches.
             if (!shouldCreateEnergyOrSystemModelOrCancel.GetValueOrDefault())
             {
-                return CommandResult.Canceled;
+                return CommandResult.Cancelled;
             }
 
             // Start the second transaction: Run EAM.
@@ -192,7 +192,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
 
             if (CreateEam(doc, false) != CommandResult.Succeeded)
             {
-                return CommandResult.Canceled;
+                return CommandResult.Cancelled;
             }
 
             // Notify the user that Forma Carbon Insights was unreachable when they attempted to start this analysis.
@@ -333,7 +333,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
                 // completion dialog is shown.
                 if (createTransaction.Commit() != TransactionStatus.Committed)
                 {
-                    return CommandResult.Canceled;
+                    return CommandResult.Cancelled;
                 }
             }
 
@@ -358,7 +358,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             var taskResult = dialog.Show();
             if (taskResult == TaskDialogResult.Cancel)
             {
-                return CommandResult.Canceled;
+                return CommandResult.Cancelled;
             }
 
             return CommandResult.Succeeded;

@@ -113,6 +113,24 @@ namespace Autodesk.TotalCarbonAnalysis.Properties {
             }
         }
         
+        public static string StringConfigFileForgeApiInsightBasePathKey {
+            get {
+                return ResourceManager.GetString("StringConfigFileForgeApiInsightBasePathKey", resourceCulture);
+            }
+        }
+        
+        public static string StringConfigFileForgeApiUrlKey {
+            get {
+                return ResourceManager.GetString("StringConfigFileForgeApiUrlKey", resourceCulture);
+            }
+        }
+        
+        public static string StringConfigFileInsightUrlKey {
+            get {
+                return ResourceManager.GetString("StringConfigFileInsightUrlKey", resourceCulture);
+            }
+        }
+        
         public static string StringContinue {
             get {
                 return ResourceManager.GetString("StringContinue", resourceCulture);

@@ -1,0 +1,9 @@
+using Autodesk.TotalCarbonAnalysis.Domain.RevitWrappers;
+
+namespace Autodesk.TotalCarbonAnalysis.Abstractions
+{
+    public interface IInternalCommand
+    {
+        CommandResult Execute();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Autodesk.TotalCarbonAnalysis.Abstractions.RevitWrappers
+{
+    public interface ITaskDialogWrapper
+    {
+        void Show(string title, string mainInstruction);
+    }
+}
