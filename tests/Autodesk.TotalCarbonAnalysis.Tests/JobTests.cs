@@ -44,6 +44,17 @@ public class JobTests(Server server) : IClassFixture<Server>
         Assert.True(View(project));
     }
 
+    [Fact]
+    public void RunCommandsServicesShareOneTransactionManager()
+    {
+        DiServicesManager.RevitUIApp = new UIControlledApplication(Host.Open());
+
+        Assert.True(DiServicesManager.Instance.TryGetService(out GenerateInsightX _));
+        Assert.True(DiServicesManager.Instance.TryGetService(out RevitTransactionManager first));
+        Assert.True(DiServicesManager.Instance.TryGetService(out RevitTransactionManager second));
+        Assert.Same(first, second);
+    }
+
     /// <summary>A run's stored values, made as GenerateInsightX.StartSimulation makes them.</summary>
     private UIApplication StoredRun(bool cloud, string storedUser = "alice", string? jobId = null)
     {

@@ -10,7 +10,7 @@ namespace Autodesk.TotalCarbonAnalysis.Helpers
     {
         private static readonly object _lock = new();
 
-        public static string LogFilePath { get; } = Path.Combine(Path.GetTempPath(), "Autodesk.TotalCarbonAnalysis.log");
+        private static readonly string _logFilePath = Path.Combine(Path.GetTempPath(), "Autodesk.TotalCarbonAnalysis.log");
 
         public void LogInfo(string message) => Append("INFO", message);
 
@@ -20,7 +20,7 @@ namespace Autodesk.TotalCarbonAnalysis.Helpers
         {
             lock (_lock)
             {
-                File.AppendAllText(LogFilePath, $"{DateTime.Now:O} {level} {message}{Environment.NewLine}");
+                File.AppendAllText(_logFilePath, $"{DateTime.Now:O} {level} {message}{Environment.NewLine}");
             }
         }
     }
