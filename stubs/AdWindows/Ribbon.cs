@@ -70,6 +70,10 @@ namespace UIFramework
 {
     public static class RevitRibbonControl
     {
-        public static Autodesk.Windows.RibbonControl RibbonControl { get; } = new();
+        // The host's Analyze tab with its energy-analysis panel, which the add-in places its panel after.
+        public static Autodesk.Windows.RibbonControl RibbonControl { get; } = new()
+        {
+            Tabs = { new Autodesk.Windows.RibbonTab { Id = "Analyze", Panels = { new Autodesk.Windows.RibbonPanel { Source = { Id = "cea_shr" } } } } }
+        };
     }
 }
