@@ -84,7 +84,7 @@ namespace Autodesk.Revit.DB
 
         internal void Open(bool isTransaction)
         {
-            if (isTransaction && _openTransactions > 0)
+            if (_openTransactions > 0)
             {
                 throw new InvalidOperationException("Another transaction is already open in this document.");
             }

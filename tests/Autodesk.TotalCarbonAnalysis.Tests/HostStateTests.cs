@@ -47,6 +47,15 @@ public class HostStateTests
         Assert.Throws<InvalidOperationException>(() => manager.Start(doc, "Run"));
         manager.End(CommandResult.Failed);
         Assert.True(manager.Start(doc, "Run"));
+        manager.End(CommandResult.Failed);
+
+        // A group cannot start inside an open transaction; End still clears the failed group.
+        using var edit = new Transaction(doc, "Edit");
+        edit.Start();
+        Assert.ThrowsAny<Exception>(() => manager.Start(doc, "Run"));
+        edit.Commit();
+        Assert.False(manager.End(CommandResult.Failed));
+        Assert.True(manager.Start(doc, "Run"));
     }
 
     [Fact]

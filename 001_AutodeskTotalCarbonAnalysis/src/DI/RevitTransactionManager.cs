@@ -77,6 +77,8 @@ public class RevitTransactionManager : IDisposable
 	{
 		if (_transactionGroup == null || _transactionGroup.GetStatus() != TransactionStatus.Started)
 		{
+			_transactionGroup?.Dispose();
+			_transactionGroup = null;
 			return false;
 		}
 
@@ -97,6 +99,8 @@ public class RevitTransactionManager : IDisposable
 	{
 		if (_transactionGroup == null || _transactionGroup.GetStatus() != TransactionStatus.Started)
 		{
+			_transactionGroup?.Dispose();
+			_transactionGroup = null;
 			return false;
 		}
 

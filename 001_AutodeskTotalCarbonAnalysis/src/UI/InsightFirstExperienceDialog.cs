@@ -40,7 +40,7 @@ namespace Autodesk.TotalCarbonAnalysis.UI
         /// </summary>
         protected override bool OnContextHelp()
         {
-            ContextualHelp help = new ContextualHelp(ContextualHelpType.Url, "TaskDialog_CarbonAnalysis_UploadPackage");
+            ContextualHelp help = new ContextualHelp(ContextualHelpType.ContextId, "TaskDialog_CarbonAnalysis_UploadPackage");
             help.Launch();
             return true;
         }

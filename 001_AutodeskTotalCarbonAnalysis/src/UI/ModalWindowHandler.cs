@@ -27,13 +27,17 @@ namespace Autodesk.TotalCarbonAnalysis.UI
         {
             try
             {
-                // The window is created and assigned on the new thread while this method returns
-                // at once. The returned instance can therefore still be null or a previous window.
+                // The window is created and assigned on the new thread; this method waits until it
+                // is shown, so the returned instance is the new window.
+                using var windowShown = new ManualResetEventSlim();
                 var newWindowThread = new Thread(() =>
                 {
                     _windowInstance = new T();
                     _windowInstance.SetParent(_uiApplication.MainWindowHandle);
+                    // Closing the window stops its dispatcher, so the thread ends with it.
+                    _windowInstance.Closed += (_, _) => Dispatcher.CurrentDispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
                     _windowInstance.Show();
+                    windowShown.Set();
                     // This keeps the thread pumping messages for the window. Because the thread is
                     // a background thread, it does not keep the process alive.
                     Dispatcher.Run();
@@ -42,6 +46,7 @@ namespace Autodesk.TotalCarbonAnalysis.UI
                 newWindowThread.SetApartmentState(ApartmentState.STA);
                 newWindowThread.IsBackground = true;
                 newWindowThread.Start();
+                windowShown.Wait();
             }
             catch (Exception e)
             {

@@ -128,7 +128,7 @@ namespace Autodesk.TotalCarbonAnalysis.UI
                 Image = areaIcons.UploadSmall,
                 ToolTip = StringRunButtonCmdDescription
             };
-            buttonCmd.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, idHelpAnalyze));
+            buttonCmd.SetContextualHelp(new ContextualHelp(ContextualHelpType.ContextId, idHelpAnalyze));
             var analyzeButton = panel.AddItem(buttonCmd)?.getRibbonItem();
             if (analyzeButton is not null)
             {
@@ -145,7 +145,7 @@ namespace Autodesk.TotalCarbonAnalysis.UI
                 LargeImage = areaIcons.ViewLarge,
                 Image = areaIcons.ViewSmall
             };
-            buttonCmd.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, idHelpView));
+            buttonCmd.SetContextualHelp(new ContextualHelp(ContextualHelpType.ContextId, idHelpView));
             var viewButton = panel.AddItem(buttonCmd)?.getRibbonItem();
             if (viewButton is not null)
             {

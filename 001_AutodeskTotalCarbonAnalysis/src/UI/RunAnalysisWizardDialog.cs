@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -32,6 +33,9 @@ namespace Autodesk.TotalCarbonAnalysis.UI
         }
 
         private string _lastErrorLink;
+
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr handle);
         
 
         public RunAnalysisWizardDialog()
@@ -75,18 +79,22 @@ namespace Autodesk.TotalCarbonAnalysis.UI
             switch (status)
             {
                 case OperationStatus.Success:
+                IntPtr finishIcon = Res.ImagesRes.icon_finish.GetHicon();
                 targetImage.Source = Imaging.CreateBitmapSourceFromHIcon(
-                Res.ImagesRes.icon_finish.GetHicon(),
+                finishIcon,
                 Int32Rect.Empty,
                 BitmapSizeOptions.FromEmptyOptions());
+                DestroyIcon(finishIcon);
                     break;
                 case OperationStatus.Running:
                     break;
                 case OperationStatus.Fail:
+                    IntPtr cancelIcon = Res.ImagesRes.icon_cancel.GetHicon();
                     targetImage.Source = Imaging.CreateBitmapSourceFromHIcon(
-                Res.ImagesRes.icon_cancel.GetHicon(),
+                cancelIcon,
                 Int32Rect.Empty,
                 BitmapSizeOptions.FromEmptyOptions());
+                    DestroyIcon(cancelIcon);
                     gridError.Visibility = Visibility.Visible;
                     textError.Text = error;
                     _lastErrorLink = detailedErrorLink;
