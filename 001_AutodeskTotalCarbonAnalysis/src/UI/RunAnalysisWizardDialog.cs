@@ -106,23 +106,23 @@ namespace Autodesk.TotalCarbonAnalysis.UI
 
         private void ErrorDetails_Click(object sender, RoutedEventArgs e)
         {
-            // new Uri throws if the stored link is not an absolute URI, and that includes the
-            // default placeholder text.
-            ProcessUtils.ProcessStart(new Uri(_lastErrorLink).AbsoluteUri, null, true, true);
+            // Only an absolute URI is opened; the default placeholder text is not one.
+            if (Uri.TryCreate(_lastErrorLink, UriKind.Absolute, out Uri? link))
+            {
+                ProcessUtils.ProcessStart(link.AbsoluteUri, null, true, true);
+            }
         }
 
         private void bnCancel_Click(object sender, RoutedEventArgs e)
         {
-            // The window closes first, then OnCancel is raised. Invoke with no subscriber throws a
-            // NullReferenceException.
+            // The window closes first, then OnCancel is raised.
             Close();
-            OnCancel.Invoke(this, new EventArgs());
+            OnCancel?.Invoke(this, new EventArgs());
         }
 
         private void bnContinue_Click(object sender, RoutedEventArgs e)
         {
-            // If nothing has subscribed to OnContinue, this throws a NullReferenceException.
-            OnContinue.Invoke(this, new EventArgs());
+            OnContinue?.Invoke(this, new EventArgs());
         }
 
         public event EventHandler OnCancel;
