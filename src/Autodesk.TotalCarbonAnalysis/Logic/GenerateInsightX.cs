@@ -125,12 +125,12 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             }
 
             // Start the second transaction: Run EAM.
-            if (!_revitTransactionManager.Start(doc, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringTransactionRunAnalysis))
+            if (!_revitTransactionManager.Start(doc, Resources.StringTransactionRunAnalysis))
             {
                 return CommandResult.Failed;
             }
 
-            // A failed creation reports Canceled rather than Failed, since CreateEam has already
+            // A failed creation reports Cancelled rather than Failed, since CreateEam has already
             // shown its own error dialog.
             if (shouldCreateEnergyOrSystemModelOrCancel.Value && CreateEam(doc, true) != CommandResult.Succeeded)
             {
@@ -185,7 +185,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             }
 
             // Start the second transaction: Run EAM.
-            if (!_revitTransactionManager.Start(doc, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringTransactionRunAnalysis))
+            if (!_revitTransactionManager.Start(doc, Resources.StringTransactionRunAnalysis))
             {
                 return CommandResult.Failed;
             }
@@ -223,7 +223,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
 
             // Reopened so callers get the same state as the local path: a started run-analysis
             // transaction on success.
-            if (!_revitTransactionManager.Start(doc, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringTransactionRunAnalysis))
+            if (!_revitTransactionManager.Start(doc, Resources.StringTransactionRunAnalysis))
             {
                 return CommandResult.Failed;
             }
@@ -240,16 +240,16 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
         {
             if (!energyModelExists)
             {
-                var task = new TaskDialog(Autodesk.TotalCarbonAnalysis.Properties.Resources.StringMissingEAMTitle)
+                var task = new TaskDialog(Resources.StringMissingEAMTitle)
                 {
                     Id = _helpIdCreateEAM,
                     TitleAutoPrefix = false,
-                    MainInstruction = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringMissingEAMMainInstruction,
+                    MainInstruction = Resources.StringMissingEAMMainInstruction,
                     CommonButtons = TaskDialogCommonButtons.Cancel,
-                    FooterText = string.Format("<a href=\"#\">{0}</a>", Autodesk.TotalCarbonAnalysis.Properties.Resources.StringHelpLinkCreateEAM),
+                    FooterText = string.Format(Utils.DlgFooterTextLink, Resources.StringHelpLinkCreateEAM),
                 };
 
-                task.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringMissingEAMOptionTxt);
+                task.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, Resources.StringMissingEAMOptionTxt);
 
                 TaskDialogResult taskResult = task.Show();
                 if (taskResult == TaskDialogResult.Cancel)
@@ -263,17 +263,17 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             }
             else
             {
-                var task = new TaskDialog(Autodesk.TotalCarbonAnalysis.Properties.Resources.StringExistingEAMTitle)
+                var task = new TaskDialog(Resources.StringExistingEAMTitle)
                 {
                     Id = _helpIdUpdateEAM,
-                    MainInstruction = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringExistingEAMMainInstruction,
+                    MainInstruction = Resources.StringExistingEAMMainInstruction,
                     CommonButtons = TaskDialogCommonButtons.Cancel,
                     TitleAutoPrefix = false,
-                    FooterText = string.Format("<a href=\"#\">{0}</a>", Autodesk.TotalCarbonAnalysis.Properties.Resources.StringHelpLinkCreateEAM),
+                    FooterText = string.Format(Utils.DlgFooterTextLink, Resources.StringHelpLinkCreateEAM),
                 };
 
-                task.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightUseExistingEAM, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightUseExistingEAMSupportingText);
-                task.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightUpdateExistingEAM, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightUpdateExistingEAMSupportingText);
+                task.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, Resources.StringInsightUseExistingEAM, Resources.StringInsightUseExistingEAMSupportingText);
+                task.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, Resources.StringInsightUpdateExistingEAM, Resources.StringInsightUpdateExistingEAMSupportingText);
 
                 switch (task.Show())
                 {
@@ -316,12 +316,12 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
                 {
                     _logger.LogException(ex.ToString());
                     createTransaction.RollBack();
-                    new TaskDialog(Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMCreationFailTitle)
+                    new TaskDialog(Resources.StringEAMCreationFailTitle)
                     {
                         Id = _helpIdFailCreatingEAM,
-                        MainInstruction = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMCreationFailMainInstruction,
-                        MainContent = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMFailMainContent,
-                        FooterText = string.Format("<a href=\"#\">{0}</a>", Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMFailFooterText),
+                        MainInstruction = Resources.StringEAMCreationFailMainInstruction,
+                        MainContent = Resources.StringEAMFailMainContent,
+                        FooterText = string.Format(Utils.DlgFooterTextLink, Resources.StringEAMFailFooterText),
                         CommonButtons = TaskDialogCommonButtons.Ok,
                         TitleAutoPrefix = false,
                     }.Show();
@@ -329,7 +329,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
                     return CommandResult.Failed;
                 }
 
-                // A commit that does not reach Committed is reported as Canceled, and no
+                // A commit that does not reach Committed is reported as Cancelled, and no
                 // completion dialog is shown.
                 if (createTransaction.Commit() != TransactionStatus.Committed)
                 {
@@ -344,16 +344,16 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
 
             // Show completion message.
             var dialogId = "TaskDialog_CompleteEAM";
-            var dialog = new TaskDialog(Autodesk.TotalCarbonAnalysis.Properties.Resources.StringCompleteEAMTitle)
+            var dialog = new TaskDialog(Resources.StringCompleteEAMTitle)
             {
                 TitleAutoPrefix = false,
-                MainInstruction = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringCompleteEAMText,
+                MainInstruction = Resources.StringCompleteEAMText,
                 CommonButtons = TaskDialogCommonButtons.Ok | TaskDialogCommonButtons.Cancel,
                 DefaultButton = TaskDialogResult.Ok,
             };
             // With the do-not-show-again option set, the dialog can be skipped; Cancel on it still
             // aborts the command.
-            dialog.EnableDoNotShowAgain(dialogId, true, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringCompleteEAMChkBoxTxt);
+            dialog.EnableDoNotShowAgain(dialogId, true, Resources.StringCompleteEAMChkBoxTxt);
 
             var taskResult = dialog.Show();
             if (taskResult == TaskDialogResult.Cancel)
@@ -380,12 +380,12 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             {
                 _logger.LogException(ex.ToString());
 
-                new TaskDialog(Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMValidationFailTitle)
+                new TaskDialog(Resources.StringEAMValidationFailTitle)
                 {
                     Id = _helpIdFailCreatingEAM,
-                    MainInstruction = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMValidationFailMainInstruction,
-                    MainContent = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMFailMainContent,
-                    FooterText = string.Format("<a href=\"#\">{0}</a>", Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMFailFooterText),
+                    MainInstruction = Resources.StringEAMValidationFailMainInstruction,
+                    MainContent = Resources.StringEAMFailMainContent,
+                    FooterText = string.Format(Utils.DlgFooterTextLink, Resources.StringEAMFailFooterText),
                     CommonButtons = TaskDialogCommonButtons.Ok,
                     TitleAutoPrefix = false,
                 }.Show();
@@ -476,53 +476,53 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
                 var userId = _revitWebSrv.GetUserId();
                 _revitApiHelper.StoreSchemaData(userId, ecJobId, modelName);
 
-                var dialog = new TaskDialog(Autodesk.TotalCarbonAnalysis.Properties.Resources.StringGenerateInsights)
+                var dialog = new TaskDialog(Resources.StringGenerateInsights)
                 {
-                    MainContent = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightSuccessfulSubmission,
+                    MainContent = Resources.StringInsightSuccessfulSubmission,
                     CommonButtons = TaskDialogCommonButtons.Close,
                     DefaultButton = TaskDialogResult.Close,
                     TitleAutoPrefix = false,
                 };
 
-                dialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightViewStatusButtonText);
+                dialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, Resources.StringInsightViewStatusButtonText);
 
                 TaskDialogResult result = dialog.Show();
                 // Choosing the status link opens the results straight away through the results
                 // command.
-                if ((int)TaskDialogResult.CommandLink1 == (int)result)
+                if (result == TaskDialogResult.CommandLink1)
                 {
                     _showAnalysis.Execute();
                 }
             }
-            catch (InvalidDataException ex1)
+            catch (InvalidDataException ex)
             {
-                _logger.LogException(ex1.ToString());
+                _logger.LogException(ex.ToString());
 
                 // display validation failure taskdialog
-                var dialog = new TaskDialog(Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightFailedRetryTitle)
+                var dialog = new TaskDialog(Resources.StringInsightFailedRetryTitle)
                 {
-                    MainInstruction = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMValidationFailMainInstruction,
-                    MainContent = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringEAMFailMainContent,
+                    MainInstruction = Resources.StringEAMValidationFailMainInstruction,
+                    MainContent = Resources.StringEAMFailMainContent,
                     CommonButtons = TaskDialogCommonButtons.Close,
                     TitleAutoPrefix = false,
                 };
                 dialog.Show();
                 return CommandResult.Failed;
             }
-            catch (PlatformNotSupportedException region_ex)
+            catch (PlatformNotSupportedException ex)
             {
-                Autodesk.TotalCarbonAnalysis.Helpers.Utils.ShowRegionNotSupportedDialog(region_ex, _logger);
+                Utils.ShowRegionNotSupportedDialog(ex, _logger);
                 return CommandResult.Failed;
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                _logger.LogException(ex2.ToString());
+                _logger.LogException(ex.ToString());
 
                 // Normal failure, have the user try again because the extension may just be down
-                var dialog = new TaskDialog(Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightFailedRetryTitle)
+                var dialog = new TaskDialog(Resources.StringInsightFailedRetryTitle)
                 {
-                    MainInstruction = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightFailedSubmission,
-                    MainContent = Autodesk.TotalCarbonAnalysis.Properties.Resources.StringInsightFailedRetryText,
+                    MainInstruction = Resources.StringInsightFailedSubmission,
+                    MainContent = Resources.StringInsightFailedRetryText,
                     CommonButtons = TaskDialogCommonButtons.Close,
                     TitleAutoPrefix = false,
                 };

@@ -78,7 +78,7 @@ namespace Autodesk.TotalCarbonAnalysis.Logic
             // we have to invalidate the analysis result because the analysis that this extension does is the same as EA.
             // EA is not resilient to model modifications in an ACC environment and must refresh its analysis.  Because of this restriction
             // and because the extension is trying to replicate EA's behavior, the same restriction has been imposed on the extension.
-            if (TotalCarbonAnalysis.Helpers.Utils.isPreviousAnalysisInvalid(doc, model, isAccModeEnabled))
+            if (Utils.isPreviousAnalysisInvalid(doc, model, isAccModeEnabled))
             {
                 _taskDialogWrapper.Show(Resources.StringViewNoResultsTitle, isAccModeEnabled ? Resources.StringStoredStandaloneAnalysisIsInvalid : Resources.StringStoredWorksharingAnalysisIsInvalid);
 
