@@ -15,15 +15,15 @@ namespace Autodesk.TotalCarbonAnalysis
     {
         public Result OnStartup(UIControlledApplication application)
         {
-            Autodesk.Revit.ApplicationServices.Application? uiConApplication = application?.getUIApplication()?.Application;
+            Autodesk.Revit.ApplicationServices.Application? revitApplication = application?.getUIApplication()?.Application;
             // Note: connect to Revit failed.
-            if (uiConApplication is null)
+            if (revitApplication is null)
             {
                 return Result.Failed;
             }
 
             // Vasari is turned away and the add-in does not load in it.
-            if( uiConApplication.Product == ProductType.Vasari) {
+            if( revitApplication.Product == ProductType.Vasari) {
                 return Result.Failed;
             }
             // This must be set before the service lookup below, because the resolved services take

@@ -268,11 +268,11 @@ namespace Autodesk.TotalCarbonAnalysis.Helpers
 		/// <summary>
 		/// Shows the unsupported region dialog and logs the excepction info into the log file.
 		/// </summary>
-		public static void ShowRegionNotSupportedDialog(PlatformNotSupportedException ex, ILogger _logger)
+		public static void ShowRegionNotSupportedDialog(PlatformNotSupportedException ex, ILogger logger)
 		{
 			// The exception is logged before the assert, so it is recorded even when the assert
 			// interrupts a debug build.
-			_logger.LogException(ex.ToString());
+			logger.LogException(ex.ToString());
 			Debug.Assert(false, ex.ToString());
 
 			TaskDialog showInsightsDialog = new TaskDialog(Resources.StringInsightAnalysisStandaloneTitle)

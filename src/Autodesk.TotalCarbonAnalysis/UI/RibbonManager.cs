@@ -36,7 +36,7 @@ namespace Autodesk.TotalCarbonAnalysis.UI
         private const string packIconDark = "pack://application:,,,/Autodesk.TotalCarbonAnalysis.Application;component/Res/icons/dark";
 
         private readonly string StringAnalyze = Resources.StringAnalyze;
-        private readonly string StringCarbonInsights = Resources.StringCarbonAnalysis;
+        private readonly string StringCarbonAnalysis = Resources.StringCarbonAnalysis;
         private readonly string StringPanelDescription = Resources.StringPanelDescription;
         private readonly string StringRunButtonCmdDescription = Resources.StringRunButtonCmdDescription;
         private readonly string StringViewButtonCmdText = Resources.StringViewButtonCmdText;
@@ -88,9 +88,9 @@ namespace Autodesk.TotalCarbonAnalysis.UI
             {
                 Source = new RibbonPanelSource
                 {
-                    Name = StringCarbonInsights,
+                    Name = StringCarbonAnalysis,
                     Id = idPanelCarbonAnalysis,
-                    Title = StringCarbonInsights,
+                    Title = StringCarbonAnalysis,
                     Description = StringPanelDescription
                 }
             };
@@ -112,7 +112,7 @@ namespace Autodesk.TotalCarbonAnalysis.UI
 
             // This wraps the AdWindows panel so the Revit API can add push buttons to it.
             var panel = new Autodesk.Revit.UI.RibbonPanel(actionPanel, targetTab.Id);
-            if (!IconPackage.TryGetValue(UIThemeManager.CurrentTheme, out IconThemePackage areaIcons))
+            if (!IconPackage.TryGetValue(UIThemeManager.CurrentTheme, out IconThemePackage themeIcons))
             {
                 return false;
             }
@@ -124,8 +124,8 @@ namespace Autodesk.TotalCarbonAnalysis.UI
                 typeof(RunCarbonAnalysisCmd).Assembly.Location, typeof(RunCarbonAnalysisCmd).FullName)
             {
                 AvailabilityClassName = typeof(RunCarbonAnalysisCmd).FullName,
-                LargeImage = areaIcons.UploadLarge,
-                Image = areaIcons.UploadSmall,
+                LargeImage = themeIcons.UploadLarge,
+                Image = themeIcons.UploadSmall,
                 ToolTip = StringRunButtonCmdDescription
             };
             buttonCmd.SetContextualHelp(new ContextualHelp(ContextualHelpType.ContextId, idHelpAnalyze));
@@ -142,8 +142,8 @@ namespace Autodesk.TotalCarbonAnalysis.UI
             {
                 AvailabilityClassName = typeof(ShowCarbonAnalysisCmd).FullName,
                 ToolTip = StringViewButtonCmdDescription,
-                LargeImage = areaIcons.ViewLarge,
-                Image = areaIcons.ViewSmall
+                LargeImage = themeIcons.ViewLarge,
+                Image = themeIcons.ViewSmall
             };
             buttonCmd.SetContextualHelp(new ContextualHelp(ContextualHelpType.ContextId, idHelpView));
             var viewButton = panel.AddItem(buttonCmd)?.getRibbonItem();
@@ -172,9 +172,9 @@ namespace Autodesk.TotalCarbonAnalysis.UI
             carbonAnalysisRevitPanel.IsVisible = !carbonAnalysisRevitPanel.IsVisible;
         }
 
-        private void ApplicationThemeChanged(object? e, EventArgs __)
+        private void ApplicationThemeChanged(object? sender, EventArgs e)
         {
-            if (!IconPackage.TryGetValue(UIThemeManager.CurrentTheme, out IconThemePackage areaIcons))
+            if (!IconPackage.TryGetValue(UIThemeManager.CurrentTheme, out IconThemePackage themeIcons))
             {
                 return;
             }
@@ -183,13 +183,13 @@ namespace Autodesk.TotalCarbonAnalysis.UI
             // ID changes, this lookup no longer finds the button.
             string analysisControlId = $"CustomCtrl_%{idPanelCarbonAnalysis}%{idRunButtonCmd}";
             var analysisButton = RevitRibbonControl.RibbonControl.FindItem(analysisControlId, false) as RibbonButton;
-            analysisButton.Image = areaIcons.UploadSmall;
-            analysisButton.LargeImage = areaIcons.UploadLarge;
+            analysisButton.Image = themeIcons.UploadSmall;
+            analysisButton.LargeImage = themeIcons.UploadLarge;
 
             string viewControlId = $"CustomCtrl_%{idPanelCarbonAnalysis}%{idViewButtonCmd}";
             var viewButton = RevitRibbonControl.RibbonControl.FindItem(viewControlId, false) as RibbonButton;
-            viewButton.Image = areaIcons.ViewSmall;
-            viewButton.LargeImage = areaIcons.ViewLarge;
+            viewButton.Image = themeIcons.ViewSmall;
+            viewButton.LargeImage = themeIcons.ViewLarge;
         }
     }
 }
