@@ -7,7 +7,7 @@ using Autodesk.TotalCarbonAnalysis.Properties;
 namespace Autodesk.TotalCarbonAnalysis.UI
 {
     /// <summary>
-    ///     Interaction logic for FirstExperienceDialog.xaml
+    ///     Interaction logic for InsightFirstExperienceDialog.xaml
     /// </summary>
     public partial class InsightFirstExperienceDialog
     {
@@ -89,9 +89,9 @@ namespace Autodesk.TotalCarbonAnalysis.UI
         /// <summary>
         /// Handles clicks on the help hyperlink in the dialog and opens the contextual help.
         /// </summary>
-        /// <param name="r"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void HelpHyperLink_Click(object r, RoutedEventArgs e)
+        private void HelpHyperLink_Click(object sender, RoutedEventArgs e)
         {
             // The click is marked handled so the hyperlink does not also follow its own
             // navigation.

@@ -36,7 +36,6 @@ namespace Autodesk.TotalCarbonAnalysis.UI
 
         [DllImport("user32.dll")]
         private static extern bool DestroyIcon(IntPtr handle);
-        
 
         public RunAnalysisWizardDialog()
         {
@@ -79,21 +78,21 @@ namespace Autodesk.TotalCarbonAnalysis.UI
             switch (status)
             {
                 case OperationStatus.Success:
-                IntPtr finishIcon = Res.ImagesRes.icon_finish.GetHicon();
-                targetImage.Source = Imaging.CreateBitmapSourceFromHIcon(
-                finishIcon,
-                Int32Rect.Empty,
-                BitmapSizeOptions.FromEmptyOptions());
-                DestroyIcon(finishIcon);
+                    IntPtr finishIcon = Res.ImagesRes.icon_finish.GetHicon();
+                    targetImage.Source = Imaging.CreateBitmapSourceFromHIcon(
+                        finishIcon,
+                        Int32Rect.Empty,
+                        BitmapSizeOptions.FromEmptyOptions());
+                    DestroyIcon(finishIcon);
                     break;
                 case OperationStatus.Running:
                     break;
                 case OperationStatus.Fail:
                     IntPtr cancelIcon = Res.ImagesRes.icon_cancel.GetHicon();
                     targetImage.Source = Imaging.CreateBitmapSourceFromHIcon(
-                cancelIcon,
-                Int32Rect.Empty,
-                BitmapSizeOptions.FromEmptyOptions());
+                        cancelIcon,
+                        Int32Rect.Empty,
+                        BitmapSizeOptions.FromEmptyOptions());
                     DestroyIcon(cancelIcon);
                     gridError.Visibility = Visibility.Visible;
                     textError.Text = error;
