@@ -218,7 +218,7 @@ namespace Autodesk.TotalCarbonAnalysis.Helpers
 			// Workshared state is read once so that the link wording here matches the action
 			// SaveToCloud later takes for the same document.
 			bool isWorkshared = activeDocument.IsWorkshared;
-			var additionalElementsDialog = new TaskDialog(Resources.StringUpdateModelOrSyncTitle)
+			var saveToCloudDialog = new TaskDialog(Resources.StringUpdateModelOrSyncTitle)
 			{
 				Id = _helpIdInsightMoreElementsInFcc,
 				TitleAutoPrefix = false,
@@ -228,13 +228,13 @@ namespace Autodesk.TotalCarbonAnalysis.Helpers
 				FooterText = string.Format(DlgFooterTextLink, Resources.StringUpdateModelOrSyncFooter)
 			};
 
-			additionalElementsDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1,
+			saveToCloudDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1,
 				isWorkshared ? Resources.UpdateModelOrSyncCmd1WorksharedMain : Resources.UpdateModelOrSyncCmd1CloudModelMain,
 				isWorkshared ? Resources.UpdateModelOrSyncCmd1WorksharedDescription : Resources.UpdateModelOrSyncCmd1CloudModelDescription);
-			additionalElementsDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, Resources.StringUpdateModelOrSyncCmd3Main, Resources.StringUpdateModelOrSyncCmd3Description);
-			additionalElementsDialog.DefaultButton = TaskDialogResult.CommandLink1;
+			saveToCloudDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, Resources.StringUpdateModelOrSyncCmd3Main, Resources.StringUpdateModelOrSyncCmd3Description);
+			saveToCloudDialog.DefaultButton = TaskDialogResult.CommandLink1;
 			// As with the reload dialog, only the first command link confirms the save or sync.
-			return TaskDialogResult.CommandLink1 == additionalElementsDialog.Show() ?
+			return TaskDialogResult.CommandLink1 == saveToCloudDialog.Show() ?
 					CommandResult.Succeeded :
 					CommandResult.Cancelled;
 		}
@@ -275,7 +275,7 @@ namespace Autodesk.TotalCarbonAnalysis.Helpers
 			logger.LogException(ex.ToString());
 			Debug.Assert(false, ex.ToString());
 
-			TaskDialog showInsightsDialog = new TaskDialog(Resources.StringInsightAnalysisStandaloneTitle)
+			TaskDialog regionDialog = new TaskDialog(Resources.StringInsightAnalysisStandaloneTitle)
 			{
 				Id = _helpIdInsightAnalysisModeStd,
 				TitleAutoPrefix = false,
@@ -286,7 +286,7 @@ namespace Autodesk.TotalCarbonAnalysis.Helpers
 				FooterText = string.Format(DlgFooterTextLink, Resources.StringSupportedRegionsForCollaborativeInsight)
 			};
 
-			showInsightsDialog.Show();
+			regionDialog.Show();
 		}
 		#endregion
 	}
